@@ -44,7 +44,7 @@ public static class DalnonixFormsServiceCollectionExtensions
             .ValidateDataAnnotations();
 
         services.AddIsolatedApi<DalnonixFormsServiceOptions>(
-            isolatedApiPathBase: "/_forms/v1",
+            basePath: "/_forms/v1",
             (IsolatedHostBuilderContext ctx, IServiceCollection s) =>
             {
                 s.Configure<RouteOptions>(o =>

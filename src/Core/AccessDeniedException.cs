@@ -1,0 +1,11 @@
+/*
+ * Thrown when the caller may not reach a resource; mapped to 403 Forbidden.
+ */
+namespace Dalnonix.Cms.Forms.Core;
+
+internal class AccessDeniedException : Exception
+{
+    public AccessDeniedException(string message) : base(message)
+    {
+    }
+}
