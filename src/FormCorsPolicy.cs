@@ -10,7 +10,7 @@ namespace Dalnonix.Cms.Forms
 
         public bool AllowCredentials { get; set; } = default;
 
-        public ICollection<string> AllowOrigins { get; set; } = System.Array.Empty<string>();
+        public ICollection<string> AllowOrigins { get; set; } = [];
 
     }
 }

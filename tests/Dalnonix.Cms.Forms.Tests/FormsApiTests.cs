@@ -162,9 +162,9 @@ public class FormsApiTests
     [Theory]
     [InlineData("https://site.example", true)]
     [InlineData("https://other.example", false)]
-    public async Task CorsPreflight_AllowsOnlyListedOrigins(string origin, bool allowed)
+    public async Task CorsPreflight_AllowsOnlyOriginsListedInConfiguration(string origin, bool allowed)
     {
-        await using var host = await FormsServiceHost.StartAsync(options => options.FormCorsPolicy = new FormCorsPolicy { AllowOrigins = ["https://site.example"] });
+        await using var host = await FormsServiceHost.StartAsync(settings: new() { ["Dalnonix:Forms:Service:FormCorsPolicy:AllowOrigins:0"] = "https://site.example" });
         var request = new HttpRequestMessage(HttpMethod.Options, FormsPath);
         request.Headers.Add("Origin", origin);
         request.Headers.Add("Access-Control-Request-Method", "PUT");

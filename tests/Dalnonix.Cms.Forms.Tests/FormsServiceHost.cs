@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
@@ -39,9 +40,10 @@ internal sealed class FormsServiceHost : IAsyncDisposable
 
     public HttpClient Client { get; }
 
-    public static async Task<FormsServiceHost> StartAsync(Action<DalnonixFormsServiceOptions>? configure = null, string environment = "Production")
+    public static async Task<FormsServiceHost> StartAsync(Action<DalnonixFormsServiceOptions>? configure = null, string environment = "Production", Dictionary<string, string?>? settings = null)
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { EnvironmentName = environment });
+        builder.Configuration.AddInMemoryCollection(settings ?? []);
         builder.WebHost.UseTestServer();
         builder.Services.AddControllers();
         builder.Services.AddDalnonixFormsService(options =>
