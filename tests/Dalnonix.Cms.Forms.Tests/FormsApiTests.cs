@@ -103,6 +103,18 @@ public class FormsApiTests
         Assert.Equal(HttpStatusCode.OK, (await host.Client.GetAsync($"{FormPath}/submissions")).StatusCode);
     }
 
+    [Fact]
+    public async Task RequestBodyOverTheLimit_IsRefused()
+    {
+        await using var host = await FormsServiceHost.StartAsync(options => options.MaxRequestBodySize = 100, kestrel: true);
+
+        await SubmitAsync(host.Client, new { formKey = FormsServiceHost.FormKey });
+        HttpResponseMessage response = await host.Client.PutAsJsonAsync(FormsPath, new { formKey = FormsServiceHost.FormKey, fields = new { text = new string('x', 100) } });
+
+        Assert.False(response.IsSuccessStatusCode);
+        Assert.Contains("too large", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("detail").GetString());
+    }
+
     [Theory]
     [InlineData("text/plain", "{}", "")]
     [InlineData("application/json", "{\"fields\":{\"email\":}", "$.fields.email")]

@@ -1,5 +1,6 @@
 /*
- * Starts a host site on a TestServer the way a site adds the service: MVC, then
+ * Starts a host site on a TestServer (or on Kestrel at 127.0.0.1, for what only a real server
+ * does) the way a site adds the service: MVC, then
  * AddDalnonixFormsService with one OpenID Connect client whose authority is an https address on
  * 127.0.0.1 where nothing listens, so tokens are checked against its given signing key. One form
  * is served in two locales. Also makes signed tokens for that client or another.
@@ -32,19 +33,19 @@ internal sealed class FormsServiceHost : IAsyncDisposable
 
     private readonly WebApplication _app;
 
-    private FormsServiceHost(WebApplication app)
+    private FormsServiceHost(WebApplication app, bool kestrel)
     {
         _app = app;
-        Client = app.GetTestClient();
+        Client = kestrel ? new HttpClient { BaseAddress = new Uri(app.Urls.First()) } : app.GetTestClient();
     }
 
     public HttpClient Client { get; }
 
-    public static async Task<FormsServiceHost> StartAsync(Action<DalnonixFormsServiceOptions>? configure = null, string environment = "Production", Dictionary<string, string?>? settings = null)
+    public static async Task<FormsServiceHost> StartAsync(Action<DalnonixFormsServiceOptions>? configure = null, string environment = "Production", Dictionary<string, string?>? settings = null, bool kestrel = false)
     {
         WebApplicationBuilder builder = WebApplication.CreateBuilder(new WebApplicationOptions { EnvironmentName = environment });
         builder.Configuration.AddInMemoryCollection(settings ?? []);
-        builder.WebHost.UseTestServer();
+        _ = kestrel ? builder.WebHost.UseUrls("http://127.0.0.1:0") : builder.WebHost.UseTestServer();
         builder.Services.AddControllers();
         builder.Services.AddDalnonixFormsService(options =>
         {
@@ -61,7 +62,7 @@ internal sealed class FormsServiceHost : IAsyncDisposable
 
         WebApplication app = builder.Build();
         await app.StartAsync();
-        var host = new FormsServiceHost(app);
+        var host = new FormsServiceHost(app, kestrel);
         host.Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", CreateToken(Authority, SigningKey));
         return host;
     }
