@@ -7,6 +7,7 @@
 using System.Security.Claims;
 using System.Security.Cryptography;
 
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
@@ -46,7 +47,7 @@ app.MapGet("/.well-known/jwks.json", () =>
     });
 });
 
-app.MapPost("/connect/token", (HttpRequest request, [Microsoft.AspNetCore.Mvc.FromForm(Name = "client_id")] string clientId, [Microsoft.AspNetCore.Mvc.FromForm] string audience) =>
+app.MapPost("/connect/token", (HttpRequest request, [FromForm(Name = "client_id")] string clientId, [FromForm] string audience) =>
 {
     string token = new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
     {
