@@ -193,5 +193,5 @@ public class FormsApiTests
         return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("submissionKey").GetString()!;
     }
 
-    private static string?[] Keys(JsonElement page) => [.. page.GetProperty("values").EnumerateArray().Select(x => x.GetProperty("submissionKey").GetString())];
+    private static string[] Keys(JsonElement page) => [.. page.GetProperty("values").EnumerateArray().Select(x => x.GetProperty("submissionKey").GetString()!)];
 }
