@@ -1,9 +1,9 @@
 /*
  * Serves the form definitions from DalnonixFormsCoreOptions and keeps submissions in memory for
- * the life of the application. Every stored submission is a snapshot that is replaced, never
- * changed, so readers need no lock; one lock guards the list, which keeps the order in which the
- * submissions were started. A continuation token is the key of the first submission of the next
- * page.
+ * the life of the application. Every stored submission is a snapshot that a later step replaces,
+ * never changes, so a submission handed out stays as it was; one lock guards the list, which keeps
+ * the order in which the submissions were started. A continuation token is the key of the first
+ * submission of the next page.
  */
 using Microsoft.Extensions.Options;
 

@@ -1,9 +1,9 @@
 /*
  * Starts a host site on a TestServer (or on Kestrel at 127.0.0.1, for what only a real server
- * does) the way a site adds the service: MVC, then
- * AddDalnonixFormsService with one OpenID Connect client whose authority is an https address on
- * 127.0.0.1 where nothing listens, so tokens are checked against its given signing key. One form
- * is served in two locales. Also makes signed tokens for that client or another.
+ * does) the way a site adds the service: MVC, then AddDalnonixFormsService with one OpenID Connect
+ * client whose authority is an https address on 127.0.0.1 where nothing listens, so tokens are
+ * checked against its given signing key. One form is served in two locales. Also makes signed
+ * tokens for that client or another.
  */
 using System.Net.Http.Headers;
 using System.Security.Claims;
