@@ -44,8 +44,8 @@ internal static class ServiceCollectionExtensions
 
     /// <summary>
     /// Builds an instance the way the descriptor describes: a fixed instance is returned as it is,
-    /// a factory is invoked, and otherwise the implementation type is resolved or constructed with
-    /// its dependencies.
+    /// a factory is invoked, and otherwise the implementation type is constructed with its
+    /// dependencies, since resolving it may return the decorator itself.
     /// </summary>
     internal static object CreateInstance(this IServiceProvider services, ServiceDescriptor descriptor)
     {
@@ -59,6 +59,6 @@ internal static class ServiceCollectionExtensions
             return descriptor.ImplementationFactory(services);
         }
 
-        return ActivatorUtilities.GetServiceOrCreateInstance(services, descriptor.ImplementationType!);
+        return ActivatorUtilities.CreateInstance(services, descriptor.ImplementationType!);
     }
 }

@@ -1,6 +1,6 @@
 /*
- * The rules that every job rests on: content keys, the key route constraints, exception mapping
- * and the default problem code.
+ * The rules that every job rests on: content keys, the key route constraints, exception mapping,
+ * the default problem code and service decoration.
  */
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -10,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 using Dalnonix.Cms.Forms.Content;
 using Dalnonix.Cms.Forms.Core.Content;
+using Dalnonix.Cms.Forms.DependencyInjection;
 using Dalnonix.Cms.Forms.Problems;
 
 namespace Dalnonix.Cms.Forms.Tests;
@@ -78,6 +79,16 @@ public class RuleTests
         Assert.False(factory.CreateProblemDetails(new DefaultHttpContext(), 404).Extensions.ContainsKey("code"));
     }
 
+    [Fact]
+    public void Decorate_WrapsAServiceRegisteredAsItsOwnClass()
+    {
+        var services = new ServiceCollection().AddSingleton<Greeting>();
+
+        services.Decorate<Greeting, LoudGreeting>();
+
+        Assert.Equal("HELLO", services.BuildServiceProvider().GetRequiredService<Greeting>().Text);
+    }
+
     private static ServiceProvider CreateProblemServices(Action<IServiceCollection> addMappers)
     {
         var services = new ServiceCollection();
@@ -90,5 +101,15 @@ public class RuleTests
     private sealed class TeapotMapper : ExceptionMapper<NotSupportedException>
     {
         public override void MapException(HttpContext context, NotSupportedException exception, ProblemDetails problem) => problem.Status = 418;
+    }
+
+    private class Greeting
+    {
+        public virtual string Text => "hello";
+    }
+
+    private sealed class LoudGreeting(Greeting inner) : Greeting
+    {
+        public override string Text => inner.Text.ToUpperInvariant();
     }
 }
