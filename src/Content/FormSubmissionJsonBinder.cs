@@ -38,7 +38,7 @@ internal class FormSubmissionJsonBinder : IModelBinder
             if (request.HasFormContentType)
             {
                 model = JsonSerializer.Deserialize<FormSubmissionRequestModel>(
-                    request.Form.FirstOrDefault(submissionPart => submissionPart.Key.Equals("data", StringComparison.OrdinalIgnoreCase)).Value,
+                    request.Form.FirstOrDefault(submissionPart => submissionPart.Key.Equals("data", StringComparison.OrdinalIgnoreCase)).Value.ToString(),
                     JsonSerializerOptions);
             }
             else if (request.HasJsonContentType())
