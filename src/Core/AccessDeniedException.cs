@@ -5,7 +5,4 @@ namespace Dalnonix.Cms.Forms.Core;
 
 internal class AccessDeniedException : Exception
 {
-    public AccessDeniedException(string message) : base(message)
-    {
-    }
 }
