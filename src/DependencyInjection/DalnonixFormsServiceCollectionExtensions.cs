@@ -52,7 +52,7 @@ public static class DalnonixFormsServiceCollectionExtensions
                     // These names become usable in route templates as {name:formKey} and
                     // {name:submissionKey}; Add throws if a name is already mapped.
                     o.ConstraintMap.Add("formKey", typeof(FormKeyRouteConstraint));
-                    o.ConstraintMap.Add(SubmissionKeyRouteConstrainst.Key, typeof(SubmissionKeyRouteConstrainst));
+                    o.ConstraintMap.Add(SubmissionKeyRouteConstraint.Key, typeof(SubmissionKeyRouteConstraint));
                 });
 
                 // Reads the host application's FormOptions and copies its MultipartBodyLengthLimit

@@ -38,12 +38,12 @@ public class RuleTests
     [InlineData(FormKeyRouteConstraint.Key, GoodKey, true)]
     [InlineData(FormKeyRouteConstraint.Key, "not-a-key", false)]
     [InlineData(FormKeyRouteConstraint.Key, null, false)]
-    [InlineData(SubmissionKeyRouteConstrainst.Key, GoodKey, true)]
-    [InlineData(SubmissionKeyRouteConstrainst.Key, "not-a-key", false)]
-    [InlineData(SubmissionKeyRouteConstrainst.Key, null, false)]
+    [InlineData(SubmissionKeyRouteConstraint.Key, GoodKey, true)]
+    [InlineData(SubmissionKeyRouteConstraint.Key, "not-a-key", false)]
+    [InlineData(SubmissionKeyRouteConstraint.Key, null, false)]
     public void KeyRouteConstraints_MatchOnlyValidKeys(string constraint, string? value, bool expected)
     {
-        IRouteConstraint routeConstraint = constraint == FormKeyRouteConstraint.Key ? new FormKeyRouteConstraint() : new SubmissionKeyRouteConstrainst();
+        IRouteConstraint routeConstraint = constraint == FormKeyRouteConstraint.Key ? new FormKeyRouteConstraint() : new SubmissionKeyRouteConstraint();
         var values = new RouteValueDictionary();
         if (value is not null)
         {

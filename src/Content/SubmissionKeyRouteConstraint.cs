@@ -10,7 +10,7 @@ using Dalnonix.Cms.Forms.Core.Content;
 
 namespace Dalnonix.Cms.Forms.Content;
 
-internal sealed class SubmissionKeyRouteConstrainst : IRouteConstraint, IParameterPolicy
+internal sealed class SubmissionKeyRouteConstraint : IRouteConstraint, IParameterPolicy
 {
     public const string Key = "submissionKey";
 
