@@ -66,7 +66,7 @@ public static class DalnonixFormsServiceCollectionExtensions
                 app.UseOpenApiDocumentation(typeof(DalnonixFormsServiceOptions).Assembly, $"{nameof(Dalnonix)}.{nameof(Cms)}.{nameof(Forms)}");
 
                 // Apply CORS
-                app.UseDalnonixFormsCore();
+                app.UseDalnonixFormsCors();
 
                 // Set Request body size configuration from resolved value
                 app.Use(next => context =>

@@ -10,7 +10,7 @@ namespace Dalnonix.Cms.Forms.DependencyInjection;
 
 internal static class UseDalnonixFormsCorsExtensions
 {
-    public static IApplicationBuilder UseDalnonixFormsCore(this IApplicationBuilder app)
+    public static IApplicationBuilder UseDalnonixFormsCors(this IApplicationBuilder app)
     {
         var options = app.ApplicationServices
             .GetRequiredService<HostApplicationOptions<DalnonixFormsServiceOptions>>()
