@@ -23,7 +23,7 @@ namespace Dalnonix.Cms.Forms
             string problemCode,
             string? title = null,
             string? detail = null,
-            int statusCode = 400)
+            int statusCode = StatusCodes.Status400BadRequest)
         {
             var problemDetails = ProblemDetailsFactory.CreateProblemDetails(
                 HttpContext,
@@ -40,7 +40,7 @@ namespace Dalnonix.Cms.Forms
             string problemCode,
             string? title = null,
             string? detail = null,
-            int statusCode = 400,
+            int statusCode = StatusCodes.Status400BadRequest,
             ModelStateDictionary? modelStateDictionary = null)
         {
             // With no dictionary supplied, the errors come from the controller's own ModelState,

@@ -7,6 +7,7 @@
 using Azure;
 
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -37,7 +38,7 @@ internal class FormsController : RestControllerBase
     /// no match instead of reaching the repository.
     /// </summary>
     [HttpGet("{key:formKey}")]
-    [ProducesResponseType(typeof(FormContainer), 200)]
+    [ProducesResponseType(typeof(FormContainer), StatusCodes.Status200OK)]
     [AllowAnonymous]
     public async Task<IActionResult> GetAsync([FromRoute] string key, [FromQuery] string locale, CancellationToken cancellationToken)
     {
@@ -54,7 +55,7 @@ internal class FormsController : RestControllerBase
     /// </summary>
     [HttpPut]
     [ConsumesFormSubmission]
-    [ProducesResponseType(typeof(SubmitFormResult), 200)]
+    [ProducesResponseType(typeof(SubmitFormResult), StatusCodes.Status200OK)]
 
     public async Task<IActionResult> SubmitAsync([ModelBinder(typeof(FormSubmissionJsonBinder))] FormSubmission formSubmission, CancellationToken cancellationToken = default)
     {
@@ -69,7 +70,7 @@ internal class FormsController : RestControllerBase
     /// Both keys are checked by their route constraints; options are bound from the query string.
     /// </summary>
     [HttpGet("{formKey:formKey}/submissions/{submissionKey:submissionKey}")]
-    [ProducesResponseType(typeof(FormSubmission), 200)]
+    [ProducesResponseType(typeof(FormSubmission), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetSubmissionAsync([FromRoute] string formKey, [FromRoute] string submissionKey, [FromQuery] GetSubmissionOptions options, CancellationToken cancellationToken)
     {
         FormSubmission? result = await _formRepository.GetSubmissionAsync(formKey, submissionKey, options, cancellationToken);
@@ -82,7 +83,7 @@ internal class FormsController : RestControllerBase
     /// string through ListSubmissionOptions.
     /// </summary>
     [HttpGet("{formKey:formKey}/submissions")]
-    [ProducesResponseType(typeof(Page<FormSubmission>), 200, "application/json")]
+    [ProducesResponseType(typeof(Page<FormSubmission>), StatusCodes.Status200OK, "application/json")]
     public async Task<IActionResult> ListSubmissionsAsync([FromRoute] string formKey, [FromQuery] ListSubmissionOptions options, CancellationToken cancellationToken)
     {
         IPagedEnumerable<FormSubmission>? result = await _formRepository.ListSubmissionsAsync(formKey, options, cancellationToken);

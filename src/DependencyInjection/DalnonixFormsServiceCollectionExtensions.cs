@@ -44,14 +44,14 @@ public static class DalnonixFormsServiceCollectionExtensions
             .ValidateDataAnnotations();
 
         services.AddIsolatedApi<DalnonixFormsServiceOptions>(
-            basePath: "/_forms/v1",
+            basePath: ServiceInfo.BasePath,
             (IsolatedHostBuilderContext ctx, IServiceCollection s) =>
             {
                 s.Configure<RouteOptions>(o =>
                 {
                     // These names become usable in route templates as {name:formKey} and
                     // {name:submissionKey}; Add throws if a name is already mapped.
-                    o.ConstraintMap.Add("formKey", typeof(FormKeyRouteConstraint));
+                    o.ConstraintMap.Add(FormKeyRouteConstraint.Key, typeof(FormKeyRouteConstraint));
                     o.ConstraintMap.Add(SubmissionKeyRouteConstraint.Key, typeof(SubmissionKeyRouteConstraint));
                 });
 

@@ -38,7 +38,7 @@ namespace Dalnonix.Cms.Forms.Problems
             // and mappers can still overwrite the code later.
             if (problemDetails.ProblemCode() is { Length: 0 })
             {
-                problemDetails.ProblemCode(problemDetails.Status is 400 ? "InvalidModel" : "");
+                problemDetails.ProblemCode(problemDetails.Status is StatusCodes.Status400BadRequest ? ProblemCodes.InvalidModel : "");
             }
         }
     }

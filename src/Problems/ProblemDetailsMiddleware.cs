@@ -158,7 +158,7 @@ namespace Dalnonix.Cms.Forms.Problems
 
                 // Only exceptions that no mapper reclassified are logged, so expected 4xx outcomes
                 // stay out of the error log.
-                if (statusCode is 500)
+                if (statusCode is StatusCodes.Status500InternalServerError)
                 {
                     _logger.InternalServerError(problemDetails.Detail!, exception);
                 }

@@ -15,7 +15,7 @@ namespace Dalnonix.Cms.Forms.Problems.ExceptionMappers
     {
         public override void MapException(HttpContext context, NotSupportedException exception, ProblemDetails problem)
         {
-            problem.ProblemCode("InvalidModel");
+            problem.ProblemCode(ProblemCodes.InvalidModel);
 
             problem.Status = StatusCodes.Status400BadRequest;
         }
