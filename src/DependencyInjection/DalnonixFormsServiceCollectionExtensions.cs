@@ -31,8 +31,8 @@ public static class DalnonixFormsServiceCollectionExtensions
     /// <exception cref="ArgumentNullException">Thrown when the <paramref name="options"/> to <see langword="null"/>.</exception>
     public static IServiceCollection AddDalnonixFormsService(this IServiceCollection services, Action<DalnonixFormsServiceOptions> options)
     {
-        ArgumentNullException.ThrowIfNull(services, nameof(services));
-        ArgumentNullException.ThrowIfNull(options, nameof(options));
+        ArgumentNullException.ThrowIfNull(services);
+        ArgumentNullException.ThrowIfNull(options);
 
         // The configuration section is bound first and the delegate runs after it, so values set
         // in code override configuration; data-annotation validation runs at startup, so invalid

@@ -59,7 +59,7 @@ internal static class SecurityServiceCollectionExtensions
         {
             string[] audiences = [.. serviceOptions.OpenIDConnectClients
                 .Where(x => x.Authority.Equals(client.Authority, StringComparison.Ordinal) && !string.IsNullOrEmpty(x.Audience))
-                .Select(x => x.Audience!)
+                .Select(x => x.Audience)
                 .Distinct(StringComparer.Ordinal)];
 
             _ = authenticationBuilder.AddJwtBearer(SecurityDefaults.OpenIDConnectScheme(client), options =>

@@ -18,7 +18,7 @@ namespace Dalnonix.Cms.Forms.Problems
         {
             // The type test also matches subclasses of TException. The return value tells
             // ExceptionMapper to stop at this mapper.
-            if (exception as TException is TException specificException)
+            if (exception is TException specificException)
             {
                 MapException(context, specificException, problem);
                 return true;
