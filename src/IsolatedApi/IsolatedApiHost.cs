@@ -86,7 +86,7 @@ internal sealed class IsolatedApiHost<TApiAssembly> : IStartupFilter
             // path never reach the rest of the main pipeline.
             appBuilder.Map(_basePath, apiBuilder =>
             {
-                apiBuilder.Use((HttpContext context, RequestDelegate @as) =>
+                apiBuilder.Use((HttpContext context, RequestDelegate _) =>
                 {
                     return apiPipeline(context); //  Calls the pipeline on the root - application.
                 });
