@@ -10,6 +10,8 @@ using System.Text.Json;
 
 using Microsoft.IdentityModel.Tokens;
 
+using Dalnonix.Cms.Forms.Problems;
+
 namespace Dalnonix.Cms.Forms.Tests;
 
 public class FormsApiTests
@@ -130,7 +132,7 @@ public class FormsApiTests
         JsonElement problem = await response.Content.ReadFromJsonAsync<JsonElement>();
         if (errorPath.Length > 0)
         {
-            Assert.Equal("InvalidModel", problem.GetProperty("code").GetString());
+            Assert.Equal(ProblemCodes.InvalidModel, problem.GetProperty("code").GetString());
             Assert.True(problem.GetProperty("errors").TryGetProperty(errorPath, out _));
         }
     }
@@ -157,7 +159,7 @@ public class FormsApiTests
         HttpResponseMessage response = await host.Client.GetAsync($"{FormPath}/submissions?{query}");
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        Assert.Equal("InvalidModel", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
+        Assert.Equal(ProblemCodes.InvalidModel, (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
     }
 
     [Fact]
